@@ -1,0 +1,20 @@
+using PriraTor.Connectors.Sdk.ActionDefinition;
+using PriraTor.Connectors.Sdk.Core;
+using PriraTor.Connectors.Sdk.Common.ActionDefinition;
+
+
+namespace PriraTor.Connectors.IxlevanAuthority.Library
+{
+    /// <summary>
+    /// Generic configuration holder
+    /// </summary>
+    public class AuthDrixConfiguration
+    {
+        /// <summary>
+        /// Picks which connection settings apply, web service or message queue.
+        /// </summary>
+        public ConnectionType ConnectionType { get; set; }
+
+        public SdkBitness SdkBitness { get; set; }
+    }
+}
