@@ -63,7 +63,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Library.NameRegister
                 Uri = queue_config.Uri,
                 UserName = queue_config.Username,
                 Password = queue_config.Password,
-                RequestedHeartbeat = 60
+                RequestedHeartbeat = TimeSpan.FromSeconds(60)
             };
 
             logger.LogDebugMessage(LogLevel.InfoNormal, $"Creating RabbitMQ connection: Uri='{queue_config.Uri}' Username='{queue_config.Username}'");
@@ -97,8 +97,8 @@ namespace PriraTor.Connectors.CivicaAuthority.Library.NameRegister
                     {
                         logger.LogDebugMessage(LogLevel.InfoNormal, "Consumer received a message");
 
-                        // A null body is decoded as an empty string.
-                        string message = Encoding.UTF8.GetString(ea.Body ?? new byte[0]);
+                        // An empty body is decoded as an empty string.
+                        string message = Encoding.UTF8.GetString(ea.Body.ToArray());
 
                         logger.LogDebugMessage(LogLevel.InfoDetail, "Message = " + message);
 

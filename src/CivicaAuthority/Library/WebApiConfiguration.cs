@@ -3,7 +3,7 @@ using PriraTor.Connectors.Sdk.Core;
 using System;
 
 
-namespace PriraTor.Connectors.IxlevanAuthority.Library
+namespace PriraTor.Connectors.CivicaAuthority.Library
 {
 	/// <summary>
 	/// Helper class for manipulating WebApi configuration

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 
 
-namespace PriraTor.Connectors.IxlevanAuthority.Library
+namespace PriraTor.Connectors.CivicaAuthority.Library
 {
 	/// <summary>
 	/// A wrapper for the (AuthDrix) Authority API DotNet client

@@ -1,4 +1,3 @@
-using PriraTor.Connectors.Sdk.Common.StateMachine.ActionDefinition;
 using PriraTor.Connectors.Sdk.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -8,7 +7,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 
 
-namespace PriraTor.Connectors.IxlevanAuthority.Library
+namespace PriraTor.Connectors.CivicaAuthority.Library
 {
 	/// <summary>
 	/// An Authorisation Token

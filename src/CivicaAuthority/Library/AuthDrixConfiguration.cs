@@ -1,9 +1,8 @@
-using PriraTor.Connectors.Sdk.ActionDefinition;
 using PriraTor.Connectors.Sdk.Core;
 using PriraTor.Connectors.Sdk.Common.ActionDefinition;
 
 
-namespace PriraTor.Connectors.IxlevanAuthority.Library
+namespace PriraTor.Connectors.CivicaAuthority.Library
 {
     /// <summary>
     /// Generic configuration holder

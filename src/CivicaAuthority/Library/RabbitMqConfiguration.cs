@@ -4,7 +4,7 @@ using System;
 using System.Net.Http.Headers;
 
 
-namespace PriraTor.Connectors.IxlevanAuthority.Library
+namespace PriraTor.Connectors.CivicaAuthority.Library
 {
 	/// <summary>
 	/// Helper class for manipulating RabbitMq configuration

@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 
-namespace PriraTor.Connectors.IxlevanAuthority.UI.WinForms
+namespace PriraTor.Connectors.CivicaAuthority.UI.WinForms
 {
     /// <summary>
     /// Dialog that edits TRIM-to-Authority field pairs in a grid and round-trips them through one

@@ -9,7 +9,7 @@ using System.Linq;
 using System.Net.Http;
 
 
-namespace PriraTor.Connectors.IxlevanAuthority.Library
+namespace PriraTor.Connectors.CivicaAuthority.Library
 {
 	/// <summary>
 	/// Proxy to the Authority DotNet client.
