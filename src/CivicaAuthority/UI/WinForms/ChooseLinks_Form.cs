@@ -231,6 +231,7 @@ namespace PriraTor.Connectors.CivicaAuthority.UI.WinForms
             this.Buttons_FlowLayoutPanel.Controls.Add(this.Cancel_Button);
             this.Buttons_FlowLayoutPanel.Controls.Add(this.OK_Button);
             this.Buttons_FlowLayoutPanel.FlowDirection = System.Windows.Forms.FlowDirection.RightToLeft;
+            this.Buttons_FlowLayoutPanel.WrapContents = false;
             this.Buttons_FlowLayoutPanel.Name = "Buttons_FlowLayoutPanel";
             this.Buttons_FlowLayoutPanel.TabIndex = 2;
             // 
