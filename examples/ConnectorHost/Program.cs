@@ -47,7 +47,8 @@ namespace ConnectorHost
                 else
                 {
                     var separator = args[i].IndexOf('=');
-                    var setting = separator < 0 ? null : connection_settings[args[i].Substring(0, separator)] ?? action_settings[args[i].Substring(0, separator)];
+                    var setting_id = separator < 0 ? null : args[i].Substring(0, separator);
+                    var setting = setting_id == null ? null : connection_settings[setting_id] ?? action_settings[setting_id];
                     if (setting == null)
                     {
                         Console.WriteLine("Unknown setting: " + args[i]);

@@ -39,9 +39,9 @@ namespace CivicaAuthority.Tests
                 Assert.Equal("6.5 and above", host.ConnectionSettings["ConnectionType"].Value);
                 Assert.Equal(new[] { "6.5 and above", "6.10 and above" }, host.ConnectionSettings.Items.First(s => s.Id == "ConnectionType").Options);
                 Assert.Equal("32-bit", host.ConnectionSettings["SdkBitness"].Value);
-                var action_ids = host.Actions.Factories.Values.Select(factory => factory()).Cast<IKfiBrowse>()
-                    .Select(action => action.GetType().GetCustomAttributes(typeof(ActionDescriptorAttribute), false).Cast<ActionDescriptorAttribute>().Single().Id);
-                Assert.Equal(new[] { "BrowseModuleEntityLinks", "BrowseNameRegisterLinks", "LookupModuleEntityData" }, action_ids.OrderBy(id => id));
+                Assert.Equal(3, host.Actions.Factories.Count);
+                Assert.All(new[] { "BrowseModuleEntityLinks", "BrowseNameRegisterLinks", "LookupModuleEntityData" },
+                    action_id => Assert.IsAssignableFrom<IKfiBrowse>(host.Actions.Create(action_id)));
                 Assert.Equal(ActionResult.Success, host.Connector.Load(host.Context));
                 Assert.Equal(ActionResult.Success, host.Connector.Unload(host.Context));
             }
