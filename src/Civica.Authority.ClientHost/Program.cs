@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using PriraTor.Connectors.CivicaAuthority.Library.Remoting;
 
 namespace Civica.Authority.ClientHost
@@ -12,6 +13,7 @@ namespace Civica.Authority.ClientHost
     internal static class Program
     {
         private const string CLIENT_PROCESS_ID_ARGUMENT = "--ClientProcessId=";
+        private const int CLIENT_PROCESS_POLL_MILLISECONDS = 250;
 
         [STAThread]
         private static int Main(string[] args)
@@ -33,7 +35,11 @@ namespace Civica.Authority.ClientHost
             {
                 var client_process = Process.GetProcessById(client_process_id);
                 server.Start(client_process_id);
-                client_process.WaitForExit();
+                // Under Mono, WaitForExit returns at once for a process that is not our child (the client is our parent).
+                while (!client_process.HasExited)
+                {
+                    Thread.Sleep(CLIENT_PROCESS_POLL_MILLISECONDS);
+                }
                 server.Stop();
                 return 0;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -130,6 +131,19 @@ namespace CivicaAuthority.Tests
                 Assert.Equal("IDNUMBER || [nar_num] ||| TITLE || [NAM_TTL] ||| SURNAME || [NAM_FAM]", browse.NewValue);
             }
             File.Delete(config_path);
+        }
+
+        [Fact]
+        public void Client_host_serves_until_its_client_process_ends()
+        {
+            using (var client_process = Process.Start("sleep", "30"))
+            using (var client_host = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Civica.Authority.ClientHost.exe"), "--ClientProcessId=" + client_process.Id) { UseShellExecute = false }))
+            {
+                Assert.False(client_host.WaitForExit(2000));
+                client_process.Kill();
+                Assert.True(client_host.WaitForExit(5000));
+                Assert.Equal(0, client_host.ExitCode);
+            }
         }
 
         // Rules and error paths
