@@ -148,9 +148,17 @@ namespace PriraTor.Connectors.CivicaAuthority
                 SdkBitness sdk_bitness = SdkBitnessFromName(connection_settings[SDK_BITNESS].Value);
 
                 AuthorisationToken existing_auth_token = null;
-                // A cached session is reused only when both connection type and bitness still
-                // match the current settings; any change to either builds a new client.
-                if (_currentSession != null && _currentSession.AuthDrixConfig.ConnectionType == connection_type && _currentSession.AuthDrixConfig.SdkBitness == sdk_bitness)
+                // A cached session is reused only when every connection setting still matches
+                // the current settings; any change builds a new client.
+                if (_currentSession != null && _currentSession.AuthDrixConfig.ConnectionType == connection_type && _currentSession.AuthDrixConfig.SdkBitness == sdk_bitness
+                    && _currentSession.WebApiConfig.SiteUrl == GetUriOrNullIfEmpty(connection_settings[SITE_URL].Value)
+                    && _currentSession.WebApiConfig.ApiBaseUrl == GetUriOrNullIfEmpty(connection_settings[API_BASE_URL].Value)
+                    && _currentSession.WebApiConfig.Username == connection_settings[USERNAME].Value
+                    && _currentSession.WebApiConfig.Password == connection_settings[PASSWORD].Value
+                    && _currentSession.RabbitMqConfig.Uri == GetUriOrNullIfEmpty(connection_settings[RABBITMQ_URI].Value)
+                    && _currentSession.RabbitMqConfig.Username == connection_settings[RABBITMQ_USERNAME].Value
+                    && _currentSession.RabbitMqConfig.Password == connection_settings[RABBITMQ_PASSWORD].Value
+                    && _currentSession.RabbitMqConfig.Exchange == connection_settings[RABBITMQ_EXCHANGE].Value)
                 {
                     // Checking for an active Authority process might be a bit paranoid and potentially flakey
                     if (Process.GetProcessesByName(AUTHORITY_PROCESS_NAME).FirstOrDefault() != null)

@@ -50,10 +50,10 @@ namespace Civica.Authority.WebApi
                 $"nameregister/names/{id}", null, true, ApiResponseOfNameDataStatus.Success, ApiResponseOfNameDataStatus.Failed, cancellation_token);
         }
 
-        public Task<ApiResponseOfAddressData> GetAddressAsync(int id)
+        public Task<ApiResponseOfAddressData> GetAddressAsync(int id, CancellationToken cancellation_token)
         {
             return ApiRequest.SendAsync<ApiResponseOfAddressData, AddressData, ApiResponseOfAddressDataStatus>(_session, HttpMethod.Get,
-                $"nameregister/addresses/{id}", null, true, ApiResponseOfAddressDataStatus.Success, ApiResponseOfAddressDataStatus.Failed, CancellationToken.None);
+                $"nameregister/addresses/{id}", null, true, ApiResponseOfAddressDataStatus.Success, ApiResponseOfAddressDataStatus.Failed, cancellation_token);
         }
     }
 

@@ -2,8 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using PriraTor.Connectors.CivicaAuthority;
 using PriraTor.Connectors.CivicaAuthority.Client;
+using PriraTor.Connectors.CivicaAuthority.Library;
 using PriraTor.Connectors.Sdk.Client;
 using PriraTor.Connectors.Sdk.Client.Actions;
 using Xunit;
@@ -167,6 +171,40 @@ namespace CivicaAuthority.Tests
             {
                 Assert.Equal(ActionResult.Abort, host.ShowBrowseDialog());
                 Assert.Equal(new[] { "Authority client is not connected." }, host.Context.UserErrors);
+            }
+        }
+
+        [Fact]
+        public void Session_is_reused_while_authority_runs_only_until_a_connection_setting_changes()
+        {
+            var authority_path = Path.Combine(Path.GetTempPath(), "AuthDRIX");
+            File.Copy("/bin/sleep", authority_path, true);
+            using (var authority = Process.Start(authority_path, "30"))
+            using (var host = new TestHost("LookupModuleEntityData"))
+            {
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => Process.GetProcessesByName("AuthDRIX").Any(), 5000));
+                    var get_or_create_session = typeof(Connector).GetMethod("GetOrCreateSession", BindingFlags.NonPublic | BindingFlags.Instance);
+                    Func<object> session = () =>
+                    {
+                        var args = new object[] { host.Context, host.ConnectionSettings, null };
+                        Assert.True((bool)get_or_create_session.Invoke(host.Connector, args));
+                        return args[2];
+                    };
+                    host.Set("ApiBaseUrl", "http://localhost/one/");
+                    var first = session();
+                    Assert.Same(first, session());
+
+                    host.Set("ApiBaseUrl", "http://localhost/two/");
+                    var second = session();
+                    Assert.Equal(new Uri("http://localhost/two/"), ((WebApiConfiguration)second.GetType().GetProperty("WebApiConfig").GetValue(second)).ApiBaseUrl);
+                }
+                finally
+                {
+                    authority.Kill();
+                    File.Delete(authority_path);
+                }
             }
         }
 

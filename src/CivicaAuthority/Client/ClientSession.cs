@@ -115,11 +115,15 @@ namespace PriraTor.Connectors.CivicaAuthority.Client
             // thread, and that thread's exceptions cannot reach this caller.
             if (LoginCancelled)
                 throw new OperationCanceledException("User cancelled login prompt");
+            // A form that failed has logged its error and set no Token.
+            if (Token == null)
+                throw new Exception("Login failed.");
         }
 
         /// <summary>
         /// Exceptions are logged and swallowed so they do not escape the background thread. If the
-        /// form fails, neither Token nor LoginCancelled is set.
+        /// form fails, neither Token nor LoginCancelled is set, and the caller reports a failed
+        /// login.
         /// </summary>
         private void RunLoginFormMessageLoop()
         {

@@ -164,8 +164,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Library
 		/// <returns></returns>
 		private static LogLevel TranslateLogLevel(LogLevels log_level)
 		{
-			// Levels not listed here, including normal errors and normal info, fall through to
-			// Debug.
+			// Levels not listed here, that is normal info, fall through to Debug.
 			switch (log_level)
 			{
 				case LogLevels.ErrorSevere:

@@ -365,9 +365,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
                         var get_name_response = get_name_task.GetAwaiter().GetResult();
                         if (get_name_response.Status != ApiResponseOfNameDataStatus.Success)
                         {
-                            // Errors is dereferenced without a null check here, unlike the address
-                            // branch.
-                            get_name_response.Errors.ForEach(error =>
+                            get_name_response.Errors?.ForEach(error =>
                             {
                                 context.LogDebugMessage(LogLevel.Error, error);
                             });
@@ -386,7 +384,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
                             context.LogDebugMessage(LogLevel.Debug, $"Getting address by id '{name_data.AddressId}'");
 
                             var address_task = System.Threading.Tasks.Task.Run(() =>
-                                name_register_client.GetAddressAsync(name_data.AddressId.Value));
+                                name_register_client.GetAddressAsync(name_data.AddressId.Value, cts.Token));
                             var address_response = address_task.GetAwaiter().GetResult();
                             if (address_response.Status != ApiResponseOfAddressDataStatus.Success)
                             {
@@ -413,7 +411,8 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
                     finally
                     {
                         // Runs on every exit path, including failure returns and exceptions, so
-                        // the dialog never stays open.
+                        // nothing still waits on the token and the dialog never stays open.
+                        cts.Cancel();
                         wait_dialog.SafeClose();
                     }
                 }

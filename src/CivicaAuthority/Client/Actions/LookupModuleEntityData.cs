@@ -118,9 +118,9 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
                     {
                         context.LogDebugMessage(LogLevel.Debug3, "Executing GetModuleData: LookupQuery='" + lookup_query + "' ReturnField='" + return_field_item + "'");
                         context.LogDebugMessage(Sdk.Core.LogLevel.Debug3, "New field value: " + value);
-                        // A name that appears twice, e.g. "{A}{A}", makes Add throw. The catch
-                        // below then aborts with the display values already cleared.
-                        results.Add(return_field_item, value);
+                        // A name that appears twice, e.g. "{A}{A}", is looked up twice and keeps
+                        // the last value.
+                        results[return_field_item] = value;
                     }
                     else
                     {

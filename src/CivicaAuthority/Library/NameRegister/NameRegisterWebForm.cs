@@ -105,8 +105,9 @@ namespace PriraTor.Connectors.CivicaAuthority.Library.NameRegister
                         // send acknowledgement to RabbitMQ
                         channel.BasicAck(ea.DeliveryTag, false);
 
-                        // return result (completes task)
-                        tcs.SetResult(message);
+                        // return result (completes task); a task already cancelled or completed
+                        // keeps its first outcome
+                        tcs.TrySetResult(message);
                     };
 
                     logger.LogDebugMessage(LogLevel.InfoNormal, "Starting consumer");

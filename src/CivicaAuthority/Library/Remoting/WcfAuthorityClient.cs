@@ -107,6 +107,9 @@ namespace PriraTor.Connectors.CivicaAuthority.Library.Remoting
                     case LogLevel.ErrorSevere:
                         return LogLevels.ErrorSevere;
 
+                    // AuthorityClientProxy replays WarnSevere as Error, so errors keep their level.
+                    case LogLevel.Error:
+                    case LogLevel.ErrorNormal:
                     case LogLevel.WarnSevere:
                         return LogLevels.WarnSevere;
 
@@ -118,7 +121,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Library.Remoting
 
                     // All other cases
                     default:
-                        // Unmapped levels, including ErrorNormal, are reported as InfoNormal.
+                        // Unmapped levels are reported as InfoNormal.
                         return LogLevels.InfoNormal;
                 }
             }

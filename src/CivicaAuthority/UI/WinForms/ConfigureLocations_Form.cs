@@ -240,9 +240,9 @@ namespace PriraTor.Connectors.CivicaAuthority.UI.WinForms
                             }
                         }
 
-                        // Removes the delimiter left after the last pair. Any trailing '|' or
-                        // space characters in the last authority value are removed too.
-                        nar_configs = nar_configs.TrimEnd('|', ' ');
+                        // Removes the delimiter left after the last pair, and nothing of its
+                        // authority value.
+                        nar_configs = nar_configs.EndsWith(FIELDS_DELIMITER) ? nar_configs.Remove(nar_configs.Length - FIELDS_DELIMITER.Length) : nar_configs;
 
                         _logger.LogDebugMessage(LogLevel.Verbose, "NAR String: {0}", nar_configs);
                     }

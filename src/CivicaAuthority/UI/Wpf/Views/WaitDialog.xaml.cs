@@ -61,8 +61,10 @@ namespace PriraTor.Connectors.CivicaAuthority.UI.Wpf.Views
             thread.TrySetApartmentState(ApartmentState.STA);
             thread.Start();
 
-            // Wait up-to 10 seconds for WaitDialog creation on new thread
-            wait_handle.WaitOne(TimeSpan.FromSeconds(10));
+            // Wait up-to 10 seconds for WaitDialog creation on new thread. Once signalled the
+            // thread no longer uses the handle, so it is disposed.
+            if (wait_handle.WaitOne(TimeSpan.FromSeconds(10)))
+                wait_handle.Dispose();
 
             return wait_dialog;
         }
