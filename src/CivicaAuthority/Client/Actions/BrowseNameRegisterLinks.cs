@@ -43,14 +43,14 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
 
         private readonly Connector _connector;
 
-        private interface INameRegisterContants
+        private interface INameRegisterConstants
         {
             string DescriptionFormat { get; }
 
             string DataField { get; }
         }
         
-        private class AuthDrixNameRegisterConstants : INameRegisterContants
+        private class AuthDrixNameRegisterConstants : INameRegisterConstants
         {
             public string DescriptionFormat { get; } = "IdNumber||[NAR_NUM]||Surname||[NAM_FAM] [CMP_NME]" +
                                                        "||GivenNames||[NAM_GV1] [NAM_GV2]||Initials||[NAM_INI]" +
@@ -59,7 +59,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
             public string DataField { get; } = "NAR_NUM";
         }
         
-        private class WebApiNameRegisterConstants : INameRegisterContants
+        private class WebApiNameRegisterConstants : INameRegisterConstants
         {
             public string DescriptionFormat { get; } = "IdNumber||[Id]||Surname||[FamilyName] [FormatName2]" +
                                                        "||GivenNames||[GivenName1] [GivenName2]||Initials||[Initials]" +
@@ -164,7 +164,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
 
             try
             {
-                INameRegisterContants name_constants = GetNameConstants(context, session);
+                INameRegisterConstants name_constants = GetNameConstants(context, session);
 
                 // fetch the NAR field settings
                 var field_settings = kfi_field_settings[NAR_DETAILS].Value;
@@ -327,13 +327,13 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
             }
         }
         
-        private static INameRegisterContants GetNameConstants(IContext context, ClientSession session)
+        private static INameRegisterConstants GetNameConstants(IContext context, ClientSession session)
         {
             // The same NameRegisterUsesWebForm check is made in SelectNameRegisterEntry, so the
             // placeholder names here must match the data source chosen there.
             return session.Client.NameRegisterUsesWebForm() 
-                ? (INameRegisterContants)new WebApiNameRegisterConstants()
-                : (INameRegisterContants)new AuthDrixNameRegisterConstants();
+                ? (INameRegisterConstants)new WebApiNameRegisterConstants()
+                : (INameRegisterConstants)new AuthDrixNameRegisterConstants();
 
         }
 
@@ -459,7 +459,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
         /// Tests for 2 propertys to determine if this is a company or a person
         /// </summary>
         /// <returns></returns>
-        private static bool IsCompanyFieldsString(ILogger logger, INameRegisterContants name_constants, string fields_list)
+        private static bool IsCompanyFieldsString(ILogger logger, INameRegisterConstants name_constants, string fields_list)
         {
             // Company if HONORIFIC equals COMPANY or TITLE equals CO, compared ignoring case; a
             // missing field yields "" and so never matches.
@@ -540,7 +540,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
         /// Remove Person fields from Company list
         /// </summary>
         /// <returns></returns>
-        private static string RemoveInvalidFields(ILogger logger, INameRegisterContants name_constants, string fields_list, string delimiter, bool company_type)
+        private static string RemoveInvalidFields(ILogger logger, INameRegisterConstants name_constants, string fields_list, string delimiter, bool company_type)
         {
             var new_fields = new List<string>();
             var fields_array = fields_list.Split(new string[] { delimiter }, StringSplitOptions.None);
