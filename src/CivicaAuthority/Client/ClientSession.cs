@@ -25,7 +25,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client
             {
                 _context = value;
                 // A remote client takes no logger, so it is left as it is.
-                if (Client is IRemoteAuthorityClient remote) return;
+                if (Client is IRemoteAuthorityClient) return;
                 if (Client is AuthorityLegacyClient legacy) legacy.Logger = value;
                 if (Client is AuthorityDotNetClient dotnet) dotnet.Logger = value;
             }

@@ -57,8 +57,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client
 
                     if (!is_valid && error_messages.Any())
                     {
-                        var arr = error_messages.ToArray();
-                        error_message = string.Join("; ", arr);
+                        error_message = string.Join("; ", error_messages);
                     }
                 }
             }

@@ -235,7 +235,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Library
 				}
 				else
 				{
-					Logger.LogDebugMessage(LogLevel.DebugDetail, api_xml_result.ToString());
+					Logger.LogDebugMessage(LogLevel.DebugDetail, api_xml_result);
 
 					XmlNode result_node = FindNodeInXmlResult(api_xml_result, data_field);
 
@@ -250,7 +250,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Library
 					else
 					{
 						Logger.LogDebugMessage(LogLevel.Warn, "Unable to locate data field: " + data_field);
-						Logger.LogDebugMessage(LogLevel.Warn, "XML content = " + api_xml_result.ToString());
+						Logger.LogDebugMessage(LogLevel.Warn, "XML content = " + api_xml_result);
 						bret_val = false;
 					}
 
@@ -303,7 +303,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Library
 		private XmlNode FindNodeInXmlResult(string xml_result, string local_name)
 		{
 			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(((string)xml_result).ToString());
+			doc.LoadXml(xml_result);
 
 			// Throws if the document has no element named root; callers catch this and report
 			// failure.

@@ -233,7 +233,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Library
         private System.Xml.XmlNode FindNodeInXmlResult(string xml_result, string local_name)
         {
             var xmlDoc = new System.Xml.XmlDocument();
-            xmlDoc.LoadXml(xml_result.ToString());
+            xmlDoc.LoadXml(xml_result);
 
             foreach (System.Xml.XmlNode node in xmlDoc["root"].ChildNodes)
             {

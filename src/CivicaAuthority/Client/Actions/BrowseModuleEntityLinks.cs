@@ -113,8 +113,8 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
 
             try
             {
-                var module_setting_value = ((ISetting)kfi_field_settings[LINK_MODULES]).Value;
-                var form_position_setting = (ISetting)kfi_field_settings[FORM_POSITION];
+                var module_setting_value = kfi_field_settings[LINK_MODULES].Value;
+                var form_position_setting = kfi_field_settings[FORM_POSITION];
 
                 if (string.IsNullOrEmpty(module_setting_value))
                 {

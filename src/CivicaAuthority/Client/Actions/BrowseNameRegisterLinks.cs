@@ -333,7 +333,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
             // placeholder names here must match the data source chosen there.
             return session.Client.NameRegisterUsesWebForm() 
                 ? (INameRegisterConstants)new WebApiNameRegisterConstants()
-                : (INameRegisterConstants)new AuthDrixNameRegisterConstants();
+                : new AuthDrixNameRegisterConstants();
 
         }
 

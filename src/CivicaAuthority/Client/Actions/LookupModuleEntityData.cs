@@ -72,7 +72,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
             try
             {
                 // Get the lookup query from settings and lookup from session.
-                var lookup_query = context.ReplacePlaceholders(((ISetting)kfi_field_settings[LOOKUP_QUERY]).Value);
+                var lookup_query = context.ReplacePlaceholders(kfi_field_settings[LOOKUP_QUERY].Value);
 
                 if (string.IsNullOrEmpty(lookup_query))
                 {
@@ -81,7 +81,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
                     return ActionResult.Abort;
                 }
 
-                var return_field = ((ISetting)kfi_field_settings[RETURN_FIELD]).Value;
+                var return_field = kfi_field_settings[RETURN_FIELD].Value;
 
                 if (string.IsNullOrEmpty(return_field))
                 {
