@@ -31,16 +31,16 @@ namespace PriraTor.Connectors.CivicaAuthority.Library
 		{
 			get
 			{
-				bool hasExpired = false;
+				bool has_expired = false;
 
 				if (ExpiryDate != null)
 				{
 					// Compared against local time, so ExpiryDate must be set in local time as
 					// well.
-					hasExpired = DateTime.Now >= ExpiryDate;
+					has_expired = DateTime.Now >= ExpiryDate;
 				}
 
-				return hasExpired;
+				return has_expired;
 			}
 		}
 	}

@@ -54,7 +54,7 @@ namespace PriraTor.Connectors.CivicaAuthority.UI.WinForms
         /// </summary>
         internal bool ShowDialog(string xml_config_path, ref string locations_string)
         {
-            bool _isOk = false;
+            bool is_ok = false;
             _xmlConfigPath = xml_config_path;
 
             // If the saved string cannot be parsed, the error is logged and the dialog is never
@@ -64,10 +64,10 @@ namespace PriraTor.Connectors.CivicaAuthority.UI.WinForms
                 if (this.ShowDialog() == DialogResult.OK)
                 {
                     locations_string = GetLocationsStringFromGrid();
-                    _isOk = true;
+                    is_ok = true;
                 }
             }
-            return _isOk;
+            return is_ok;
         }
         #endregion Internal Methods
         #region Private Methods
