@@ -33,8 +33,6 @@ namespace CivicaAuthority.Tests
             return new Step("ChooseLinks_Form", act, form => form.Find<ListView>("Links_ListView").Items.Count == link_count);
         }
 
-        // Jobs
-
         [Fact]
         public void Connector_defines_its_connection_settings_and_registers_its_three_actions()
         {
@@ -149,8 +147,6 @@ namespace CivicaAuthority.Tests
                 Assert.Equal(0, client_host.ExitCode);
             }
         }
-
-        // Rules and error paths
 
         [Fact]
         public void Session_reports_the_client_that_cannot_be_used()
