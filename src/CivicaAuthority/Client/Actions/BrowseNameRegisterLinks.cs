@@ -375,7 +375,7 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
                         context.LogDebugMessage(LogLevel.Trace, $"RecordData = {get_name_response.Result.ToJson()}");
 
                         var name_data = get_name_response.Result;
-                        var mapped_recordData = new NameAndAddressData(name_data);
+                        var mapped_record_data = new NameAndAddressData(name_data);
                         // The address is fetched only when the name has an AddressId; otherwise
                         // Address stays null and "Address." placeholders resolve to empty text or
                         // "".
@@ -396,12 +396,12 @@ namespace PriraTor.Connectors.CivicaAuthority.Client.Actions
                             }
 
                             context.LogDebugMessage(LogLevel.Trace, $"AddressData = {address_response.Result.ToJson()}");
-                            mapped_recordData.Address = address_response.Result;
+                            mapped_record_data.Address = address_response.Result;
                         }
 
-                        data_value = GetFormattedObjectPropertyValue(context, data_field, mapped_recordData);
+                        data_value = GetFormattedObjectPropertyValue(context, data_field, mapped_record_data);
                         description = ReplaceObjectPropertyPlaceholders(context,
-                                description_format, mapped_recordData);
+                                description_format, mapped_record_data);
                         return true;
                     }
                     catch (OperationCanceledException)

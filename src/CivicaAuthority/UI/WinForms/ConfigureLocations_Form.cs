@@ -171,10 +171,10 @@ namespace PriraTor.Connectors.CivicaAuthority.UI.WinForms
                 {
                     // An empty cell gives an empty side. The pair still splits into exactly two
                     // items when reloaded.
-                    string trimField_value = LocationSettings_DataGridView.Rows[r].Cells[TRIM_FIELD_COLUMN].FormattedValue.ToString();
-                    string authorityField_value = LocationSettings_DataGridView.Rows[r].Cells[AUTHORITY_FIELD_COLUMN].FormattedValue.ToString();
+                    string trim_field_value = LocationSettings_DataGridView.Rows[r].Cells[TRIM_FIELD_COLUMN].FormattedValue.ToString();
+                    string authority_field_value = LocationSettings_DataGridView.Rows[r].Cells[AUTHORITY_FIELD_COLUMN].FormattedValue.ToString();
 
-                    field_pairs[r] = $"{trimField_value}{FIELD_PAIR_DELIMITER}{authorityField_value}";
+                    field_pairs[r] = $"{trim_field_value}{FIELD_PAIR_DELIMITER}{authority_field_value}";
                 }
 
                 locations_string = string.Join(FIELDS_DELIMITER, field_pairs);
@@ -211,11 +211,11 @@ namespace PriraTor.Connectors.CivicaAuthority.UI.WinForms
                         doc.XmlResolver = null;
                         doc.Load(xml_config_path);
 
-                        XmlNodeList NARTypes = doc.GetElementsByTagName("NARContact");
+                        XmlNodeList nar_contacts = doc.GetElementsByTagName("NARContact");
 
                         nar_configs = "";
 
-                        foreach (XmlNode NARType in NARTypes)
+                        foreach (XmlNode nar_contact in nar_contacts)
                         {
                             // Every NARContact element adds its own idNumber and TITLE pairs. With
                             // several elements these repeat, and all but the first are dropped on
@@ -223,9 +223,9 @@ namespace PriraTor.Connectors.CivicaAuthority.UI.WinForms
                             nar_configs += $"{NAR_ID_FIELD_NAME}{FIELD_PAIR_DELIMITER}{NAR_ID_FIELD_DEFAULT}{FIELDS_DELIMITER}";
                             // TITLE maps to the location name field in brackets. A
                             // TRIMLocationNameField of "Name" gives "TITLE || [Name]".
-                            nar_configs += $"{NAR_FIELD_TITLE}{FIELD_PAIR_DELIMITER}[{GetSingleNodeValue(NARType, "TRIMLocationNameField")}]{FIELDS_DELIMITER}";
+                            nar_configs += $"{NAR_FIELD_TITLE}{FIELD_PAIR_DELIMITER}[{GetSingleNodeValue(nar_contact, "TRIMLocationNameField")}]{FIELDS_DELIMITER}";
 
-                            foreach (XmlNode child in NARType.ChildNodes)
+                            foreach (XmlNode child in nar_contact.ChildNodes)
                             {
                                 if (child.Name == "FieldMappings")
                                 {
